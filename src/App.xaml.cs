@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace GarlaLin
+{
+    public partial class App : Application
+    {
+    }
+}
