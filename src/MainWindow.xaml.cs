@@ -59,6 +59,7 @@ namespace GarlaLin
             this.InitializeComponent();
             
             this.canvas = this.canvasElement;
+            this.ContentArea = this.windowGrid;
             
             // These z-orders are overwritten just below, and again once the page address is set.
             // The browser always ends up on top of the media player.
@@ -247,15 +248,28 @@ namespace GarlaLin
 
         public void AspectResize()
         {
+            double ratio;
             switch (aspectRatio)
             {
                 case "4:3":
+                    ratio = 4.0 / 3.0;
                     break;
                 case "16:9":
+                    ratio = 16.0 / 9.0;
                     break;
                 default:
-                    break;
+                    return;
             }
+
+            // The largest rectangle of that ratio that fits the content, centred by the alignment
+            // that SetPositionPlayer sets, with the picture stretched to fill it.
+            double width = Math.Min(Window_GetWidth(), Window_GetHeight() * ratio);
+            double height = width / ratio;
+            mediaPlayer.Width = width;
+            mediaPlayer.Height = height;
+            mediaPlayer.MaxWidth = width;
+            mediaPlayer.MaxHeight = height;
+            mediaPlayer.Stretch = System.Windows.Media.Stretch.Fill;
         }
 
         public bool GetPreviewVideoMode()
@@ -437,7 +451,6 @@ namespace GarlaLin
                 height = (int) (Nearest(height, width) * width);
             }
             
-            AspectResize();
             mediaPlayer.Width = width;
             mediaPlayer.Height = height;
             
@@ -449,6 +462,8 @@ namespace GarlaLin
             
             // Called after every resize, including in the maximized case.
             classPlayer.SetPositionPlayer(0, 0, 0, 0);
+            // After the full-window layout, so that a chosen aspect ratio is kept.
+            AspectResize();
             this.browser.Focus();
         }
 

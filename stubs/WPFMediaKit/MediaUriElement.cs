@@ -3,6 +3,7 @@
 // only the members that GarlaLin uses. A new Source opens at once, as an opened file would.
 using System;
 using System.Windows;
+using System.Windows.Media;
 using WPFMediaKit.DirectShow.MediaPlayers;
 
 namespace WPFMediaKit.DirectShow.MediaPlayers
@@ -22,8 +23,10 @@ namespace WPFMediaKit.DirectShow.Controls
     public class MediaUriElement : FrameworkElement
     {
         private Uri source;
+        private long mediaPosition;
 
         public event RoutedEventHandler MediaOpened;
+        public event EventHandler MediaPositionChanged;
 #pragma warning disable 67 // nothing is decoded, so nothing fails
         public event EventHandler<MediaFailedEventArgs> MediaFailed;
 #pragma warning restore 67
@@ -42,9 +45,21 @@ namespace WPFMediaKit.DirectShow.Controls
 
         public double Volume { get; set; }
         public bool IsPlaying { get; private set; }
-        public long MediaPosition { get; set; }
+        public long MediaPosition
+        {
+            get { return mediaPosition; }
+            set
+            {
+                if (mediaPosition != value)
+                {
+                    mediaPosition = value;
+                    MediaPositionChanged?.Invoke(this, EventArgs.Empty);
+                }
+            }
+        }
         public long MediaDuration { get; }
         public MediaState UnloadedBehavior { get; set; }
+        public Stretch Stretch { get; set; }
 
         public void Play()
         {
