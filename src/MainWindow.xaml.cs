@@ -9,6 +9,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
+using System.Windows.Threading;
 using CefSharp;
 using CefSharp.Wpf;
 using WPFMediaKit.DirectShow.Controls;
@@ -107,7 +108,7 @@ namespace GarlaLin
                 {
                     try
                     {
-                        mediaPlayer.Source = new UriEncoded(Path.GetFullPath("bin/blank_hevc.mp4"));
+                        mediaPlayer.Source = new UriEncoded(Path.GetFullPath(testVideoPath));
                         mediaPlayer.Play();
                     }
                     catch (Exception e)
@@ -115,12 +116,23 @@ namespace GarlaLin
                         Console.WriteLine("(file exception" + e.Message + ")");
                     }
                 }
-                // This blocks the constructor, and with it the UI thread, for the length of the
-                // probe.
-                Thread.Sleep(400);
+                // Waits up to 400 ms in a nested dispatcher frame, which keeps delivering the
+                // player's events, and ends as soon as one of them sets proceed.
+                var probeTime = Stopwatch.StartNew();
+                var probeFrame = new DispatcherFrame();
+                var probeTimer = new DispatcherTimer(TimeSpan.FromMilliseconds(10), DispatcherPriority.Normal, (sender, e) =>
+                {
+                    probeFrame.Continue = !proceed && probeTime.ElapsedMilliseconds < 400;
+                }, Dispatcher);
+                Dispatcher.PushFrame(probeFrame);
+                probeTimer.Stop();
                 
                 mediaPlayer.MediaOpened -= MediaOpened;
                 mediaPlayer.MediaFailed -= MediaFailed;
+                if (!isOk)
+                {
+                    NoCodecs();
+                }
             }
 
             try
