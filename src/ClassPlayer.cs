@@ -68,7 +68,14 @@ namespace GarlaLin
             if (0 != seek)
             {
                 SeekPercentage(seek, true);
-                Play();
+                if (setPause)
+                {
+                    Pause();
+                }
+                else
+                {
+                    Play();
+                }
                 Console.WriteLine("(3333)");
             }
             else {
@@ -144,14 +151,15 @@ namespace GarlaLin
                     {
                         try
                         {
+                            bool wasPlaying = IsPlaying();
                             // Seconds are truncated before conversion to 100 ns ticks: 50% of a
                             // 125 s clip gives 62 s, so the position is 620,000,000.
                             mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * 10000000;
                             mediaPlayer.Play();
-                            // Play is needed to render the new frame; the playback state is then
-                            // re-read from the element, and if it is not playing, Pause makes the
-                            // stopped state explicit.
-                            if (!IsPlaying()) Pause();
+                            // Play is needed to render the new frame; the playback state is read
+                            // from the element before it, and if it was not playing, Pause
+                            // restores the stopped state.
+                            if (!wasPlaying) Pause();
                         }
                         catch (Exception) { }
 
@@ -164,9 +172,10 @@ namespace GarlaLin
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
+                    bool wasPlaying = IsPlaying();
                     mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * 10000000;
                     try { mediaPlayer.Play(); } catch (Exception) { }
-                    if (!IsPlaying()) Pause();
+                    if (!wasPlaying) Pause();
                 });
             }
         }
@@ -346,8 +355,8 @@ namespace GarlaLin
                     window.mediaPlayer.MaxHeight = h;
                     window.SetVideoLeft(x);
                     window.SetVideoTop(y);
-                    window.SetVideoWidth(window.Window_GetWidth() - w);
-                    window.SetVideoHeight(window.Window_GetHeight() - h);
+                    window.SetVideoWidth(w - x);
+                    window.SetVideoHeight(h - y);
                 }));
             }
             return true;

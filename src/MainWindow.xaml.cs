@@ -452,6 +452,7 @@ namespace GarlaLin
                 // Converts physical pixels to WPF device-independent units. At 144 DPI the factor
                 // is 0.6667, so a 1920 px wide screen becomes 1280 units.
                 double dpiFactor = 96.0 / graphics.DpiX;
+                graphics.Dispose();
 
                 width = currentMonitorWidth * dpiFactor;
                 height = currentMonitorHeight * dpiFactor;
