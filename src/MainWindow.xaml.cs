@@ -44,8 +44,8 @@ namespace GarlaLin
         public MainWindow()
         {
             settings = new ApplicationSettings();
-            var h = Window_GetWidth();
-            var w = Window_GetHeight();
+            var width = Window_GetWidth();
+            var height = Window_GetHeight();
             Closing += Window_Closing;
             
             // CEF must be initialized before InitializeComponent, because the XAML creates the
@@ -76,12 +76,12 @@ namespace GarlaLin
             
             
             
-            canvas.Width = h;
-            canvas.Height = w;
+            canvas.Width = width;
+            canvas.Height = height;
 
             
-            mediaPlayer.Width = h;
-            mediaPlayer.Height = w;
+            mediaPlayer.Width = width;
+            mediaPlayer.Height = height;
             
             canvasLogo.HorizontalAlignment = System.Windows.HorizontalAlignment.Center;
             canvasLogo.VerticalAlignment = System.Windows.VerticalAlignment.Center;
