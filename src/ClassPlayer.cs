@@ -38,7 +38,7 @@ namespace GarlaLin
         /// Load generation counter; only the MediaOpened handler of the newest Load applies its
         /// play or pause.
         /// </summary>
-        protected int x = 1;
+        protected int loadGeneration = 1;
 
         public ClassPlayer(MainWindow window )
         {
@@ -79,18 +79,18 @@ namespace GarlaLin
                 Console.WriteLine("(3333)");
             }
             else {
-                x++;
+                loadGeneration++;
                 // Wraps before overflow, so a handler from about a million loads ago could in
                 // theory match again.
-                if (x > 1000000) { x = 0; }
-                int a = x;
+                if (loadGeneration > 1000000) { loadGeneration = 0; }
+                int generation = loadGeneration;
                 RoutedEventHandler handler = null;
                 handler = new RoutedEventHandler((object sender, RoutedEventArgs e) =>
                 {
-                    Console.WriteLine("(2222 + )" + x+"."+a);
+                    Console.WriteLine("(2222 + )" + loadGeneration+"."+generation);
                     // An older load's handler that fires late does nothing except unsubscribe
                     // itself.
-                    if (a == x)
+                    if (generation == loadGeneration)
                     {
                         state = "READY";
                         if (setPause)
