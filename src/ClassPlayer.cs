@@ -154,7 +154,7 @@ namespace GarlaLin
                             bool wasPlaying = IsPlaying();
                             // Seconds are truncated before conversion to 100 ns ticks: 50% of a
                             // 125 s clip gives 62 s, so the position is 620,000,000.
-                            mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * 10000000;
+                            mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * TimeSpan.TicksPerSecond;
                             mediaPlayer.Play();
                             // Play is needed to render the new frame; the playback state is read
                             // from the element before it, and if it was not playing, Pause
@@ -173,7 +173,7 @@ namespace GarlaLin
                 Application.Current.Dispatcher.Invoke(() =>
                 {
                     bool wasPlaying = IsPlaying();
-                    mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * 10000000;
+                    mediaPlayer.MediaPosition = (long)((GetDuration() / 100) * percent) * TimeSpan.TicksPerSecond;
                     try { mediaPlayer.Play(); } catch (Exception) { }
                     if (!wasPlaying) Pause();
                 });
@@ -277,7 +277,7 @@ namespace GarlaLin
             try
             {
                 Application.Current.Dispatcher.Invoke(new Action(() => {
-                    duration = mediaPlayer.MediaDuration / 10000000;
+                    duration = mediaPlayer.MediaDuration / TimeSpan.TicksPerSecond;
                 }));
             }
             catch (Exception) { }
@@ -290,7 +290,7 @@ namespace GarlaLin
             try
             {
                 Application.Current.Dispatcher.Invoke(new Action(() => {
-                    time = mediaPlayer.MediaPosition / 10000000;
+                    time = mediaPlayer.MediaPosition / TimeSpan.TicksPerSecond;
                 }));
                 // Whenever the position changes, a synthetic F24 key-up is sent.
                 if (lastCurrentTime != time)
