@@ -1,13 +1,5 @@
-using CefSharp;
-using CefSharp.Wpf;
-using Microsoft.Win32;
 using System;
-using System.Drawing;
-using System.Drawing.Imaging;
-using System.IO.Compression;
-using System.Net.Mail;
 using System.Runtime.InteropServices;
-using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
 using WPFMediaKit.DirectShow.Controls;

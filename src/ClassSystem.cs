@@ -1,14 +1,5 @@
-using CefSharp;
-using CefSharp.Wpf;
-using Microsoft.Win32;
 using System;
-using System.Drawing.Imaging;
-using System.IO.Compression;
-using System.Net.Mail;
-using System.Timers;
 using System.Windows;
-using System.Windows.Controls;
-using WPFMediaKit.DirectShow.Controls;
 
 namespace GarlaLin
 {
