@@ -118,7 +118,7 @@ namespace GarlaLin
             Application.Current.Dispatcher.Invoke(new Action(() => {
                 maxVolume = (int)window.GetClassPlayer().VolumeGetMax();
             }));
-            return (int)Math.Round(100 * (double)maxVolume);
+            return 100 * maxVolume;
         }
 
 
